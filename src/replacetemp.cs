@@ -194,6 +194,7 @@ namespace article
                     else
                         bgcolor = lcolor2;
                     str1 = str1.Replace("<temp:contents/>", tempstr);
+                    str1 = str1.Replace("<temp:bgcolor/>", bgcolor);
                     if (longcut > 0 && Request["id"] == null)
                         tempstr = this.mystring(tempstr, longcut);
                     if (longcut == -1 && Request["id"] == null)

@@ -52,3 +52,12 @@ insert into temp (tempname, uit, template, list_comment) values ('default', 1, '
 </div>
 <div id="foot"><temp:footer/></div>', '<div class="comments"><temp:loop data=comment count=0><p><b><temp:writer/></b> <temp:date/> <temp:time/>: <temp:content/></p>
 </temp:loop></div>');
+insert into temp (tempname, uit, template, list_comment) values ('plain', 1, '<h1>Plain blog</h1><p><a href="index.aspx">Home</a> <temp:style/></p>
+<temp:loop data=article count=0 id=id title=title><div style="background:<temp:bgcolor/>"><h3><a href="index.aspx?id=<temp:id/>"><temp:title/></a> <temp:date/></h3><temp:content/>
+<loop:comment/></div>
+</temp:loop>
+<temp:page/>
+<temp:loop data=class count=10 id=id title=classname><a href="index.aspx?class=<temp:id/>"><temp:title/></a>
+</temp:loop>
+<temp:calendar/><p><temp:online/> <temp:footer/></p>', '<temp:loop data=comment count=0><p><temp:writer/>: <temp:content/></p>
+</temp:loop>');
