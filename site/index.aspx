@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="article.replacetemp" %>
+<%@ Page Language="C#" Inherits="article.replacetemp" ValidateRequest="false" %>
 <%@ Import Namespace="System.Data" %>
 <%@ Import Namespace="System.Text.RegularExpressions" %>
 <html>

@@ -58,7 +58,7 @@ namespace article
         public string savefile(string path, HttpPostedFile postfile)//创建文件
         {
             string imgext = "|jpeg|png|jpg|gif|ico|";
-            string mediaext = "mp3|wav|wma|rm|rmvb|ram|swf|mpg|mpeg|asf|swf|mid|dat|";
+            string mediaext = "|mp3|wav|wma|rm|rmvb|ram|swf|mpg|mpeg|asf|swf|mid|dat|";
             string txtext = @"|htm|html|asp|aspx|js|vbs|jsp|php|cs|vb|config|xml|xsl|htc|txt|css|cgi|";
             string filetype;
             string savepath = this.foderpath() + "upload";

@@ -36,7 +36,7 @@ namespace System.Data.OleDb
                 connectionString = value;
                 DbConnectionStringBuilder jet = new DbConnectionStringBuilder();
                 jet.ConnectionString = value;
-                sqlite = new SqliteConnection("Data Source=" + jet["Data Source"] + ";Default Timeout=30");
+                sqlite = new SqliteConnection("Data Source=" + jet["Data Source"] + ";Default Timeout=30;Journal Mode=WAL");
             }
         }
 

@@ -1,7 +1,5 @@
 -- The blog's database: the tables and columns the code names, and the rows its pages need.
 -- Made by start.sh (and by the tests) with: sqlite3 App_Data/article.db < App_Data/article.sql
-PRAGMA journal_mode=WAL;
-
 create table article (id integer primary key autoincrement, title text not null, content text, addtime datetime default (datetime('now','localtime')), classid int default 1, username text, weather text default '', smile text default '', comment int default 0, hit int default 0, ubb int default 1);
 create table class (id integer primary key autoincrement, classname text not null, counts int default 0);
 create table comment (id integer primary key autoincrement, aid int, username text not null, email text default '', url text default '', content text, addtime datetime default (datetime('now','localtime')));
