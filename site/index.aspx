@@ -6,8 +6,9 @@
 <meta http-equiv="Content-Type" content="text/html; charset=utf-8" />
 <title>Blog</title>
 <style type="text/css">
-#week div, #days div { float: left; width: 24px; text-align: center; }
-#days br, #datelink { clear: both; }
+#week div, #days div { float: left; width: 24px; height: 20px; text-align: center; }
+.time { font-family: Webdings; }
+#days, #days br, #datelink { clear: both; }
 .dateclass { background: #fc6; }
 </style>
 <script type="text/javascript">
