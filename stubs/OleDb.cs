@@ -78,20 +78,15 @@ namespace System.Data.OleDb
         // "?" parameters are bound in order, whatever name they were given
         public new SqliteParameterCollection Parameters { get { return sqlite.Parameters; } }
 
-        public new OleDbDataReader ExecuteReader(CommandBehavior behavior)
-        {
-            return new OleDbDataReader(sqlite.ExecuteReader(Unnamed(behavior)));
-        }
-
-        CommandBehavior Unnamed(CommandBehavior behavior)
+        void Unnamed()
         {
             foreach (SqliteParameter p in sqlite.Parameters)
                 p.ParameterName = null;
-            return behavior;
         }
 
-        public override int ExecuteNonQuery() { Unnamed(0); return sqlite.ExecuteNonQuery(); }
-        public override object ExecuteScalar() { Unnamed(0); return OleDbDataReader.Jet(sqlite.ExecuteScalar()); }
+        public new OleDbDataReader ExecuteReader(CommandBehavior behavior) { Unnamed(); return new OleDbDataReader(sqlite.ExecuteReader(behavior)); }
+        public override int ExecuteNonQuery() { Unnamed(); return sqlite.ExecuteNonQuery(); }
+        public override object ExecuteScalar() { Unnamed(); return OleDbDataReader.Jet(sqlite.ExecuteScalar()); }
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return ExecuteReader(behavior); }
         protected override DbConnection DbConnection
         {
@@ -162,7 +157,6 @@ namespace System.Data.OleDb
         public override int GetOrdinal(string name) { return sqlite.GetOrdinal(name); }
         public override string GetDataTypeName(int i) { return sqlite.GetDataTypeName(i); }
         public override bool IsDBNull(int i) { return sqlite.IsDBNull(i); }
-        public override DataTable GetSchemaTable() { return sqlite.GetSchemaTable(); }
         public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
         public override bool GetBoolean(int i) { return Convert.ToBoolean(GetValue(i)); }
         public override byte GetByte(int i) { return Convert.ToByte(GetValue(i)); }
