@@ -157,6 +157,7 @@ namespace System.Data.OleDb
         public override int GetOrdinal(string name) { return sqlite.GetOrdinal(name); }
         public override string GetDataTypeName(int i) { return sqlite.GetDataTypeName(i); }
         public override bool IsDBNull(int i) { return sqlite.IsDBNull(i); }
+        public override DataTable GetSchemaTable() { return sqlite.GetSchemaTable(); }
         public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
         public override bool GetBoolean(int i) { return Convert.ToBoolean(GetValue(i)); }
         public override byte GetByte(int i) { return Convert.ToByte(GetValue(i)); }
