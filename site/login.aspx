@@ -2,6 +2,11 @@
 <script runat="server">
 void Page_Load(object sender, EventArgs e)
 {
+    if (Request["img"] != null)
+    {
+        draimg();
+        Response.End();
+    }
     if (Request["out"] == "1")
     {
         checkout();
@@ -14,7 +19,6 @@ void Page_Load(object sender, EventArgs e)
         checklogin(Request.Form["username"], Request.Form["password"], int.Parse(Request.Form["days"]));
         erro("用户名或密码错误");
     }
-    draimg();
 }
 </script>
 <html>
@@ -26,7 +30,7 @@ void Page_Load(object sender, EventArgs e)
 <form method="post" action="login.aspx">
 <p>User: <input name="username" /></p>
 <p>Password: <input name="password" type="password" /></p>
-<p>Code: <input name="code" size="4" /> <img src="VaImg.gif?<%= DateTime.Now.Ticks %>" alt="code" /></p>
+<p>Code: <input name="code" size="4" /> <img src="login.aspx?img=<%= DateTime.Now.Ticks %>" alt="code" /></p>
 <p>Stay logged in: <select name="days"><option value="1">1 day</option><option value="7">7 days</option><option value="30">30 days</option><option value="365">1 year</option></select></p>
 <p><input type="submit" value="Login" /> <a href="index.aspx">Blog</a></p>
 </form>

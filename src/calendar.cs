@@ -105,6 +105,9 @@ namespace article
             }
             else
                 d = System.DateTime.Now.ToShortDateString();
+            DateTime date;
+            if (!DateTime.TryParse(d, out date))
+                d = System.DateTime.Now.ToShortDateString();
             return this.calendar1(d);
         }
 

@@ -60,6 +60,7 @@ namespace article
             string imgext = "|jpeg|png|jpg|gif|ico|";
             string mediaext = "|mp3|wav|wma|rm|rmvb|ram|swf|mpg|mpeg|asf|swf|mid|dat|";
             string txtext = @"|htm|html|asp|aspx|js|vbs|jsp|php|cs|vb|config|xml|xsl|htc|txt|css|cgi|";
+            string scriptext = "|asp|asa|aspx|asax|ascx|ashx|asmx|axd|master|config|cs|vb|jsp|php|cgi|";
             string filetype;
             string savepath = this.foderpath() + "upload";
             string filename = Path.GetFileName(postfile.FileName);
@@ -82,6 +83,8 @@ namespace article
             else
                 savepath = savepath + "/" + filetype + "/";
             this.savefolder(savepath);
+            if (scriptext.IndexOf("|" + fileext.ToLower() + "|") >= 0)
+                filename = filename + ".txt";//服务器脚本存为文本,不被执行
             if (postfile.FileName.IndexOf("http://") >= 0)
             {
                 System.Net.WebClient wb = new System.Net.WebClient();
@@ -136,7 +139,8 @@ namespace article
                 if (c.Request.Headers["Range"] != null)
                 {
                     c.Response.StatusCode = 206;
-                    offset = long.Parse(c.Request.Headers["Range"].Replace("bytes=", "").Replace("-", ""));
+                    string[] range = c.Request.Headers["Range"].Replace("bytes=", "").Split('-');
+                    offset = range[0] == "" ? count - long.Parse(range[1]) : long.Parse(range[0]);
                 }
                 if (offset != 0)
                     c.Response.AddHeader("Content-Range", "bytes " + offset.ToString() + "-" +

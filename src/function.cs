@@ -103,6 +103,7 @@ namespace article
             catch (Exception e)
             {
                 Response.Write(str + ":" + e.Message);
+                myref.Close();
             }
             return data;
         }
@@ -212,7 +213,7 @@ namespace article
                 }
             }
             j = cpage * 10 + i;
-            if (j < ttpage)
+            if (i > 10 && j <= ttpage)
             {
                 str = "" + str + "<a href='javascript:setpage(" + ((cpage + 1) * 10 + 1) + ")' title='下页'>[>]</a> <a href='javascript:setpage(" + ttpage + ")' title='尾页'>[>|]</a>";
             }
@@ -350,6 +351,7 @@ namespace article
                     Response.Cookies["users"]["upass"] = md5(password);
                     Response.Cookies["users"]["check"] = data["chek"].ToString();
                     Response.Cookies["users"].Expires = DateTime.Now.AddDays(exp);
+                    data.Close();
                     gourl(foderpath() + "admin");
                 }
             }

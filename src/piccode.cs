@@ -32,7 +32,11 @@ namespace article
             Session["pcnum"] = code;
             grp.FillRectangle(new SolidBrush(Color.BurlyWood), ttext);
             grp.DrawString(code.ToString(), ftext, new SolidBrush(Color.Blue), ttext);
-            bp.Save(Server.MapPath(this.foderpath() + "VaImg.gif"), ImageFormat.Gif);
+            Response.ContentType = "image/gif";
+            bp.Save(Response.OutputStream, ImageFormat.Gif);
+            ftext.Dispose();
+            grp.Dispose();
+            bp.Dispose();
         }
     }
 }

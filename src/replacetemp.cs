@@ -99,7 +99,7 @@ namespace article
                 if (Request["page"] == null)
                     page = 1;
                 else
-                    page = int.Parse(Request["page"]);
+                    int.TryParse(Request["page"], out page);
                 if (page == 0)
                     page = 1;
                 sb = this.returnsql();
@@ -126,7 +126,7 @@ namespace article
             }
             catch (Exception e)
             {
-                this.Response.Write("SQL语句出错:<b>" + sb + "</b><br>不是正确的语句,请检查模版标签<br>错误信息:<br>" + e.Message);
+                this.Response.Write("SQL语句出错:<b>" + Server.HtmlEncode(sb) + "</b><br>不是正确的语句,请检查模版标签<br>错误信息:<br>" + Server.HtmlEncode(e.Message));
                 this.Response.End();
             }
             conn.Close();
@@ -161,7 +161,7 @@ namespace article
                     str1 = str1.Replace("<temp:content/>", ubb.UBB(ob["content"].ToString()));
                 }
 
-                else if (typedata == "class")
+                else if (returnt(m.Groups[0].ToString(), "data") == "class")
                 {
                     str1 = str1.Replace("<temp:count/>", ob["counts"].ToString());
                 }
@@ -172,7 +172,7 @@ namespace article
                     str1 = str1.Replace("<temp:info/>", ob["title"].ToString());
                     str1 = str1.Replace("<temp:logo/>", ob["file"].ToString());
                 }
-                else if (typedata == "article")
+                else if (returnt(m.Groups[0].ToString(), "data") == "article")
                 {
                     str1 = str1.Replace("<temp:title/>", ob["title"].ToString());
                     str1 = str1.Replace("<temp:endate/>", endate((DateTime)ob["addtime"], "D"));
@@ -246,6 +246,8 @@ namespace article
                 s += str1;
             }
             dr.Close();
+            if (m.Groups[2].Length == 0)
+                return templatestr;
             return templatestr.Replace(m.Groups[2].ToString(), s);
         }
         public string returncode(string sDetail)//替换模版中的特殊标签
@@ -312,8 +314,8 @@ namespace article
             string sql = this.returnsql();
             int page = 1;
             int pagesize = 5;
-            if (Request["page"] != null)
-                page = int.Parse(Request["page"]);
+            if (Request["page"] != null && !int.TryParse(Request["page"], out page))
+                page = 1;
             OleDbConnection conn = this.myconntion();
             OleDbDataAdapter oda = new OleDbDataAdapter(sql, conn);
             DataSet ds = new DataSet();
@@ -343,14 +345,14 @@ namespace article
         //获取访问者信息
         public string browser(string str)
         {
-            if (str.Split(';')[1] == " U")
+            if ((str + ";;").Split(';')[1] == " U")
                 return "Mozilla Firefox";
             else
-                return str.Split(';')[1];
+                return (str + ";;").Split(';')[1];
         }
         public string sys(string str)
         {
-            return str.Split(';')[2];
+            return (str + ";;").Split(';')[2];
         }
         public int returncount(string str)
         {

@@ -244,8 +244,11 @@ namespace System.Data.OleDb
         public override object Invoke(object[] args)
         {
             DateTime a, b;
-            if (!DateTime.TryParse(Convert.ToString(args[1]), out a) || !DateTime.TryParse(Convert.ToString(args[2]), out b))
+            if (args[1] is DBNull || args[2] is DBNull)
                 return null;
+            // as Jet, text that is not a date fails the query; an exception returned, not thrown, is SQLite's error
+            if (!DateTime.TryParse(Convert.ToString(args[1]), out a) || !DateTime.TryParse(Convert.ToString(args[2]), out b))
+                return new FormatException("Data type mismatch in criteria expression.");
             switch (Convert.ToString(args[0]).ToLower())
             {
                 case "d":

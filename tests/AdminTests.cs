@@ -34,14 +34,19 @@ public class AdminTests
 
     static string Text(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
 
+    // the address of the code image on the login page
+    public static string CodeImage(HttpClient browser) => browser.GetStringAsync("login.aspx").Result.Split("<img src=\"")[1].Split('"')[0];
+
     [Fact]
     public void LoginTakesTheDrawnCodeThenTheUserAndPassword()
     {
-        var browser = site.Browser();
-        Assert.Contains("<img src=\"VaImg.gif?", browser.GetStringAsync("login.aspx").Result);
-        byte[] gif = File.ReadAllBytes(Path.Combine(site.Root, "VaImg.gif"));
+        // two visitors open the login page at once; each sees a code of their own
+        HttpClient browser = site.Browser(), other = site.Browser();
+        string image = CodeImage(browser), otherImage = CodeImage(other);
+        byte[] gif = browser.GetByteArrayAsync(image).Result;
         Assert.Equal("GIF8", Encoding.ASCII.GetString(gif, 0, 4));
         Assert.Equal(new byte[] { 36, 0, 16, 0 }, gif.Skip(6).Take(4));
+        Assert.NotEqual(gif, other.GetByteArrayAsync(otherImage).Result);
         Assert.Contains("alert('验证码错误')", Text(Post(browser, "login.aspx", "username", "admin", "password", "admin", "code", "", "days", "1")));
         // a wrong code draws no new one, so trying them all finds it; each try is also a wrong password
         string code = Enumerable.Range(1000, 8999).Select(c => c.ToString()).First(c =>
@@ -91,7 +96,7 @@ public class AdminTests
     public void UploadFilesEachKindUnderItsFolder()
     {
         var admin = Admin();
-        foreach (var (name, saved) in new[] { ("a.png", "upload/images/a.png"), ("a.mp3", "upload/media/a.mp3"), ("a.txt", "upload/text/a.txt"), ("a.zip", "upload/download/a.zip") })
+        foreach (var (name, saved) in new[] { ("a.png", "upload/images/a.png"), ("a.mp3", "upload/media/a.mp3"), ("a.txt", "upload/text/a.txt"), ("a.aspx", "upload/text/a.aspx.txt"), ("a.zip", "upload/download/a.zip") })
         {
             Assert.Contains(saved + "</a> 5B", Text(Post(admin, "admin/index.aspx", "act", "upload", "folder", "", "upfile", name + "|hello")));
             Assert.Equal("hello", File.ReadAllText(Path.Combine(site.Root, saved)));

@@ -40,10 +40,11 @@ public class FileTests
     [Fact]
     public void ThumbnailKeepsTheProportionsAndNeverEnlarges()
     {
-        site.Get("login.aspx"); // draws VaImg.gif, 36 x 16
+        var browser = site.Browser();
+        File.WriteAllBytes(Path.Combine(site.Root, "upload/download/code.gif"), browser.GetByteArrayAsync(AdminTests.CodeImage(browser)).Result); // 36 x 16
         (int, int) Size(string query)
         {
-            byte[] jpeg = site.Browser().GetByteArrayAsync("file.aspx?path=VaImg.gif&" + query).Result;
+            byte[] jpeg = site.Browser().GetByteArrayAsync("file.aspx?path=upload/download/code.gif&" + query).Result;
             int sof = Enumerable.Range(0, jpeg.Length - 1).First(i => jpeg[i] == 0xFF && jpeg[i + 1] == 0xC0);
             return (jpeg[sof + 7] * 256 + jpeg[sof + 8], jpeg[sof + 5] * 256 + jpeg[sof + 6]);
         }

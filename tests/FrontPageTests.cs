@@ -28,6 +28,23 @@ public class FrontPageTests
     }
 
     [Fact]
+    public void LoopsWithASelectFillTheirFieldsAndNoCommentBlockIsNeeded()
+    {
+        string id = site.Sql("insert into temp (tempname, uit, template, list_comment) values ('select', 0, '<temp:loop data=class count=10 id=id title=classname select=\"id=1\">[<temp:title/> <temp:count/>]\n</temp:loop><temp:loop data=article count=5 id=id title=title select=\"classid=1\">{<temp:title/> <temp:hit/><loop:comment/>}\n</temp:loop>', ''); select last_insert_rowid()");
+        string tempid = site.Sql("select tempid from style");
+        site.Sql("update style set tempid=" + id);
+        try
+        {
+            string page = site.Get("index.aspx");
+            Assert.Contains("[Notes ", page);
+            Assert.Contains("{Hello world ", page);
+            Assert.DoesNotContain("<temp:", page);
+            Assert.DoesNotContain("<loop:", page);
+        }
+        finally { site.Sql("update style set tempid=" + tempid); }
+    }
+
+    [Fact]
     public void ArticleRowsTakeTheStyleColoursInTurn()
     {
         var colours = Regex.Matches(site.Get("index.aspx?class=1"), "class=\"article\" style=\"background:([^\"]*)\"").Select(m => m.Groups[1].Value);
@@ -42,6 +59,7 @@ public class FrontPageTests
         string november = site.Get("index.aspx?d=2026-11");
         Assert.Equal("1", Ids(november));
         Assert.Contains("|Total:1]", november);
+        Assert.Contains("datediff(&#39;d&#39;,addtime,&#39;&lt;b&gt;May&lt;/b&gt;-1-1&#39;)=0", site.Get("index.aspx?d=<b>May</b>-1-1"));
     }
 
     [Fact]
@@ -77,6 +95,11 @@ public class FrontPageTests
         Assert.Equal("3,2", Ids(first));
         Assert.Equal("1", Ids(second));
         Assert.Contains("[<strong>2</strong>/2|Total:3]<input type=hidden value=2 name='page'", second);
+        // one page past the first ten
+        string pagesize = site.Sql("select pagesize from style");
+        site.Sql("with recursive n(i) as (select 1 union all select i+1 from n where i<11) insert into article (title, content, username, classid) select 'Paged', 'x', 'admin', 9 from n; update style set pagesize=1");
+        try { Assert.Contains("<a href='javascript:setpage(11)' title='下页'>", site.Get("index.aspx?keyword=Paged&select=title")); }
+        finally { site.Sql("delete from article where title='Paged'; update style set pagesize=" + pagesize); }
     }
 
     [Fact]
@@ -112,6 +135,9 @@ public class FrontPageTests
         Assert.Equal("127.0.0.1| Win64| x64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36|1", site.Sql("select ip,browser,system,isonline from vister where id=" + id));
         browser.GetStringAsync("index.aspx").Wait();
         Assert.Equal(all + 1, int.Parse(site.Sql("select count(*) from vister")));
+        // a tool that sends no user agent is counted too
+        Assert.Contains("Tal:", new HttpClient { BaseAddress = new Uri(site.Url) }.GetStringAsync("index.aspx").Result);
+        Assert.Equal("|", site.Sql("select browser, system from vister where id=(select max(id) from vister)"));
         site.Sql("update vister set endtime='2026-1-1 10:00:00' where id=" + id);
         site.Get("index.aspx");
         Assert.Equal("0", site.Sql("select isonline from vister where id=" + id));
