@@ -228,7 +228,7 @@ namespace article
             string data;
             int t = 0;
             int i;
-            for (i = 1; i <= str.Length; i++)
+            for (i = 0; i <= str.Length; i++)
             {
                 if (i > str.Length - 4)
                 {
