@@ -133,7 +133,7 @@ namespace article
                 string fileName = Path.GetFileName(srcFile);
                 s = new FileStream(srcFile, FileMode.Open, FileAccess.Read, FileShare.Read);
                 count = s.Length;
-                c.Response.ContentType = "Application/octec-stream";
+                c.Response.ContentType = "application/octet-stream";
                 c.Response.AddHeader("Content-Disposition", "Attachment;filename=" + HttpUtility.UrlEncode(fileName));
                 long offset = 0;
                 if (c.Request.Headers["Range"] != null)
