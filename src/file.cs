@@ -152,10 +152,9 @@ namespace article
                 {
                     if (c.Response.IsClientConnected)
                     {
-                        l = s.Read(buffer, 0, 10000);
+                        l = s.Read(buffer, 0, buffer.Length);
                         c.Response.OutputStream.Write(buffer, 0, l);
                         c.Response.Flush();
-                        buffer = new byte[10000];
                         count -= l;
                     }
                     else
@@ -194,10 +193,10 @@ namespace article
             if ((clientWidth / imageWidth) > (clientHeight / imageHeight))
             {
                 thumbnailHeight = clientHeight;
-                if (thumbnailHeight > (imageHeight))
+                if (thumbnailHeight > imageHeight)
                 {
-                    thumbnailWidth = (int)(imageWidth);
-                    thumbnailHeight = (int)(imageHeight);
+                    thumbnailWidth = (int)imageWidth;
+                    thumbnailHeight = (int)imageHeight;
                 }
                 else thumbnailWidth =
                  (int)((imageWidth * thumbnailHeight) / imageHeight);
@@ -205,10 +204,10 @@ namespace article
             else
             {
                 thumbnailWidth = clientWidth;
-                if (thumbnailWidth > (imageWidth))
+                if (thumbnailWidth > imageWidth)
                 {
-                    thumbnailWidth = (int)(imageWidth);
-                    thumbnailHeight = (int)(imageHeight);
+                    thumbnailWidth = (int)imageWidth;
+                    thumbnailHeight = (int)imageHeight;
                 }
                 else thumbnailHeight =
                  (int)((imageHeight * thumbnailWidth) / imageWidth);
