@@ -26,15 +26,15 @@ namespace article
         }
         public string calendar1(string dd)//输出日历
         {
-            int i, k, ss, day, daystr;
+            int i, k, year, month;
             int j = 1;
             string _out = "";
             string _day;
             string _style = "";
             //获取年月
             DateTime d1 = DateTime.Parse(dd);
-            day = d1.Year;
-            daystr = d1.Month;
+            year = d1.Year;
+            month = d1.Month;
             //获取数据记录
             string sql;
             sql = "select  * from article where datediff('m',addtime,'" + d1 + "')=0 order by id desc";
@@ -63,14 +63,14 @@ namespace article
                 else
                     _style = "";
                 _out = _out + "<div" + _style + ">";
-                if (i <= this.fistweek(day, daystr) || j > this.CountDays(day, daystr))//如果为0隐藏
+                if (i <= this.fistweek(year, month) || j > this.CountDays(year, month))//如果为0隐藏
                     _out = _out + " ";
                 else
                 {
                     _day = j.ToString();
                     for (k = 0; k < ds.Tables[0].Rows.Count; k++)
                     {
-                        if (temp[0, k] != "" && temp[0, k] == daystr.ToString() && temp[1, k] == j.ToString())
+                        if (temp[0, k] != "" && temp[0, k] == month.ToString() && temp[1, k] == j.ToString())
                             _day = "<a href=\"" + this.foderpath() + "index.aspx?d=" + temp[2, k] + "\" ><strong>" + j + "</strong></a>";//是本月日期的显示
                     }
                     _out += _day;
@@ -81,7 +81,6 @@ namespace article
                     _out += "<br />";
             }
             _out += "</div>";
-            ss = d1.Day;
             _out += "<div id=\"datelink\">";
             _out += "<font color=\"#000066\" class=\"time\"><a href=\"" + this.foderpath() + "index.aspx?d=" + d1.AddMonths(-1).Year + "-" + d1.AddMonths(-1).Month + "\">3</a></font> ";
             _out += "<strong>" + d1.Year + "-" + d1.Month + "</strong>";
@@ -97,9 +96,7 @@ namespace article
             if (d != null && d != "")
             {
                 string[] a = d.Split('-');
-                if (a.Length > 2)
-                    d = d;
-                else
+                if (a.Length <= 2)
                     d = d + "-1";
 
             }
