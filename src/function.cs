@@ -56,54 +56,54 @@ namespace article
         /// </summary>
         public OleDbConnection myconntion()
         {
-            string strdate = Server.MapPath(foderpath() + ConfigurationSettings.AppSettings["mdbpath"]);
-            string connectionSTR = "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + strdate + "";
-            OleDbConnection mym = new OleDbConnection(connectionSTR);
+            string dbpath = Server.MapPath(foderpath() + ConfigurationSettings.AppSettings["mdbpath"]);
+            string connectionSTR = "Provider=Microsoft.Jet.OLEDB.4.0;" + "Data Source=" + dbpath + "";
+            OleDbConnection conn = new OleDbConnection(connectionSTR);
             try
             {
-                mym.Open();
+                conn.Open();
             }
             catch (Exception e)
             {
                 Response.Write(e.Message);
             }
-            return mym;
+            return conn;
         }
         /// <summary>
         /// 执行sql语句,返回一个DataSet
         /// </summary>
         public DataSet GetDataList(string str)
         {
-            OleDbConnection sqq = myconntion();
-            OleDbDataAdapter syy = new OleDbDataAdapter(str, sqq);
-            DataSet dd = new DataSet();
+            OleDbConnection conn = myconntion();
+            OleDbDataAdapter oda = new OleDbDataAdapter(str, conn);
+            DataSet ds = new DataSet();
             try
             {
-                syy.Fill(dd);
+                oda.Fill(ds);
             }
             catch (Exception e)
             {
                 Response.Write(str + ":" + e.Message);
             }
-            sqq.Close();
-            return dd;
+            conn.Close();
+            return ds;
         }
         /// <summary>
         /// 打开datareader指针
         /// </summary>
         public OleDbDataReader read(string str)
         {
-            OleDbConnection myref = myconntion();
-            OleDbCommand myray = new OleDbCommand(str, myref);
+            OleDbConnection conn = myconntion();
+            OleDbCommand cmd = new OleDbCommand(str, conn);
             OleDbDataReader data = null;
             try
             {
-                data = myray.ExecuteReader(CommandBehavior.CloseConnection);//采用了快速关闭连接的方式
+                data = cmd.ExecuteReader(CommandBehavior.CloseConnection);//采用了快速关闭连接的方式
             }
             catch (Exception e)
             {
                 Response.Write(str + ":" + e.Message);
-                myref.Close();
+                conn.Close();
             }
             return data;
         }
@@ -112,17 +112,17 @@ namespace article
         /// </summary>
         public void update(string str)
         {
-            OleDbConnection sqq = myconntion();
-            OleDbCommand myray = new OleDbCommand(str, sqq);
+            OleDbConnection conn = myconntion();
+            OleDbCommand cmd = new OleDbCommand(str, conn);
             try
             {
-                myray.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
                 Response.Write(str + ":" + e.Message);
             }
-            sqq.Close();
+            conn.Close();
         }
 
         /// <summary>
@@ -130,29 +130,29 @@ namespace article
         /// </summary>
         public void updatetb(DataSet ds, string str)
         {
-            OleDbConnection sqq = myconntion();
-            OleDbDataAdapter syy = new OleDbDataAdapter(str, sqq);
-            OleDbCommandBuilder oleCm = new OleDbCommandBuilder(syy);
+            OleDbConnection conn = myconntion();
+            OleDbDataAdapter oda = new OleDbDataAdapter(str, conn);
+            OleDbCommandBuilder builder = new OleDbCommandBuilder(oda);
             try
             {
-                syy.Update(ds);
+                oda.Update(ds);
             }
             catch (Exception e)
             {
                 Response.Write(e.Message);
             }
-            sqq.Close();
+            conn.Close();
 
         }
         /// <summary>
         /// 更新计数
         /// </summary>
-        public void countmeb(string mdbs, string columns)
+        public void countmeb(string table, string column)
         {
-            OleDbDataReader data = read("select count(*) from " + mdbs + "");
+            OleDbDataReader data = read("select count(*) from " + table + "");
             if (data.Read())
             {
-                update("update counts set " + columns + "=" + data[0] + "");
+                update("update counts set " + column + "=" + data[0] + "");
             }
             data.Close();
         }
@@ -215,9 +215,9 @@ namespace article
             j = cpage * 10 + i;
             if (i > 10 && j <= ttpage)
             {
-                str = "" + str + "<a href='javascript:setpage(" + ((cpage + 1) * 10 + 1) + ")' title='下页'>[>]</a> <a href='javascript:setpage(" + ttpage + ")' title='尾页'>[>|]</a>";
+                str = str + "<a href='javascript:setpage(" + ((cpage + 1) * 10 + 1) + ")' title='下页'>[>]</a> <a href='javascript:setpage(" + ttpage + ")' title='尾页'>[>|]</a>";
             }
-            str = "" + str + " [<strong>" + repage + "</strong>/" + ttpage + "|Total:" + counts + "]" + "<input type=hidden value=" + repage + " name='page' id='page' /></form>";
+            str = str + " [<strong>" + repage + "</strong>/" + ttpage + "|Total:" + counts + "]" + "<input type=hidden value=" + repage + " name='page' id='page' /></form>";
             return str;
         }
         /// <summary>
@@ -260,11 +260,11 @@ namespace article
         {
             int t = 0;
             int i;
-            ASCIIEncoding strArr = new ASCIIEncoding();
-            byte[] Arrays = strArr.GetBytes(str);
-            for (i = 0; i <= Arrays.Length - 1; i++)
+            ASCIIEncoding ascii = new ASCIIEncoding();
+            byte[] bytes = ascii.GetBytes(str);
+            for (i = 0; i <= bytes.Length - 1; i++)
             {
-                if (Arrays[i] == 63)
+                if (bytes[i] == 63)
                     t = t + 2;
                 else
                     t++;
@@ -339,10 +339,10 @@ namespace article
                 url = foderpath();
             else
                 url = url.ToLower();
-            OleDbConnection myref = myconntion();
-            OleDbCommand myray = new OleDbCommand("select  * from users where username=?", myref);
-            myray.Parameters.AddWithValue("@username", username);
-            OleDbDataReader data = myray.ExecuteReader(CommandBehavior.CloseConnection);
+            OleDbConnection conn = myconntion();
+            OleDbCommand cmd = new OleDbCommand("select  * from users where username=?", conn);
+            cmd.Parameters.AddWithValue("@username", username);
+            OleDbDataReader data = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             if (data.Read())
             {//进行验证
                 if (data["password"].ToString() == md5(password))
@@ -380,10 +380,10 @@ namespace article
             if (string.IsNullOrEmpty(uname) || string.IsNullOrEmpty(upass))
                 return -1;
             int level = -1;
-            OleDbConnection myref = myconntion();
-            OleDbCommand myray = new OleDbCommand("select  * from users where username=?", myref);
-            myray.Parameters.AddWithValue("@username", uname);
-            OleDbDataReader data = myray.ExecuteReader(CommandBehavior.CloseConnection);
+            OleDbConnection conn = myconntion();
+            OleDbCommand cmd = new OleDbCommand("select  * from users where username=?", conn);
+            cmd.Parameters.AddWithValue("@username", uname);
+            OleDbDataReader data = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             if (data.Read())
             {
                 if (data["password"].ToString() == upass)
