@@ -22,24 +22,21 @@ namespace article
             Match m;
             Regex r;
             string z;
-            string _returnt = "";
             if (str1 == "select")
                 z = "\"(.+)\"";
             else
                 z = @"(\w+)";
             r = new Regex(str1 + "=" + z, RegexOptions.IgnoreCase);
             m = r.Match(str);
-            _returnt = m.Groups[1].ToString();
-            return _returnt;
+            return m.Groups[1].ToString();
         }
 
 
         public string returntemp(string str, int cid)//替换模版标签
         {
             Match m;
-            string s1 = str;
             string str1;
-            string countnum, typedata, tempid, titlelen, w, sb;
+            string countnum, typedata, idfield, titlefield, sql;
             string returnstr = "";
             string tempstr = "";
             string select = "";
@@ -56,17 +53,17 @@ namespace article
             m = r1.Match(str);
             countnum = returnt(m.Groups[0].ToString(), "count");
             typedata = returnt(m.Groups[0].ToString(), "data");
-            tempid = returnt(m.Groups[0].ToString(), "id");
-            titlelen = returnt(m.Groups[0].ToString(), "title");
+            idfield = returnt(m.Groups[0].ToString(), "id");
+            titlefield = returnt(m.Groups[0].ToString(), "title");
             select = returnt(m.Groups[0].ToString(), "select");
             if (countnum == "")
                 countnum = "10";
             //执行sql语句
-            sb = "select ";
+            sql = "select ";
             try
             {
                 if (int.Parse(countnum) != 0)
-                    sb += "top " + countnum;
+                    sql += "top " + countnum;
             }
             catch (Exception e)
             {
@@ -90,7 +87,7 @@ namespace article
                     typedata = typedata + " and ";
                 typedata = typedata + select;
             }
-            sb = sb + " * from " + typedata + " order by id desc";
+            sql = sql + " * from " + typedata + " order by id desc";
             if (typedata == "article" && int.Parse(countnum) <= 1)
                 ispg = true;
             //如果是启用分页 重新生成SQL获取数据
@@ -102,7 +99,7 @@ namespace article
                     int.TryParse(Request["page"], out page);
                 if (page == 0)
                     page = 1;
-                sb = this.returnsql();
+                sql = this.returnsql();
                 dr = this.read("select top 1 * from style");
                 if (dr.Read())
                 {
@@ -115,7 +112,7 @@ namespace article
             }
 
             OleDbConnection conn = this.myconntion();
-            OleDbDataAdapter oda = new OleDbDataAdapter(sb, conn);
+            OleDbDataAdapter oda = new OleDbDataAdapter(sql, conn);
             DataSet ds = new DataSet();
             try
             {
@@ -126,7 +123,7 @@ namespace article
             }
             catch (Exception e)
             {
-                this.Response.Write("SQL语句出错:<b>" + Server.HtmlEncode(sb) + "</b><br>不是正确的语句,请检查模版标签<br>错误信息:<br>" + Server.HtmlEncode(e.Message));
+                this.Response.Write("SQL语句出错:<b>" + Server.HtmlEncode(sql) + "</b><br>不是正确的语句,请检查模版标签<br>错误信息:<br>" + Server.HtmlEncode(e.Message));
                 this.Response.End();
             }
             conn.Close();
@@ -144,9 +141,9 @@ namespace article
             {
                 str1 = m.Groups[2].ToString();
                 DataRow ob = ds.Tables[0].Rows[i];
-                str1 = str1.Replace("<temp:id/>", ob[tempid].ToString());
-                str1 = str1.Replace("<temp:title/>", ubb.unhtml((string)ob[titlelen]));
-                str1 = str1.Replace("<temp:ltitle/>", this.getstring(ubb.unhtml((string)ob[titlelen]), 20));
+                str1 = str1.Replace("<temp:id/>", ob[idfield].ToString());
+                str1 = str1.Replace("<temp:title/>", ubb.unhtml((string)ob[titlefield]));
+                str1 = str1.Replace("<temp:ltitle/>", this.getstring(ubb.unhtml((string)ob[titlefield]), 20));
                 str1 = str1.Replace("<temp:Rid/>", i.ToString());
                 if (returnt(m.Groups[0].ToString(), "data") == "comment")
                 {
@@ -216,7 +213,6 @@ namespace article
             string countstr, typedata;
             string s = "";
             string str1 = "";
-            string returnstr = "";
             string templatestr = "";
             OleDbDataReader dr = this.read("select  * from temp where id in(select tempid from style)");
             if (dr.Read())
@@ -366,14 +362,14 @@ namespace article
         public string online()//在线统计
         {
             int all = 1;
-            int yestoday = 1; ;
+            int yestoday = 1;
             int today = 1;
             int online = 1;
             DateTime dt = DateTime.Now;
             string ip = Request.UserHostAddress;
             Uri url = Request.UrlReferrer;
             int _vid = 0;
-            int _timeout = int.Parse(System.Configuration.ConfigurationSettings.AppSettings["timeout"]);
+            int _timeout = int.Parse(ConfigurationSettings.AppSettings["timeout"]);
             string str = Request.UserAgent;
             this.update("update vister set isonline=0,endtime='" + DateTime.Now + "' where isonline=1 and datediff('s',endtime,'" + DateTime.Now + "')>" + _timeout + "*10");
             if (Request.Cookies["vis"] == null)
