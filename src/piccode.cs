@@ -22,9 +22,9 @@ namespace article
         {
             Bitmap bp = new Bitmap(36, 16, PixelFormat.Format32bppArgb);
             Graphics grp = Graphics.FromImage(bp);
-            grp.FillRectangle(new SolidBrush(Color.White), new Rectangle(0, 0, 36, 16));
+            grp.FillRectangle(new SolidBrush(Color.White), new Rectangle(0, 0, bp.Width, bp.Height));
             Font ftext = new Font("Verdana", 9);
-            RectangleF ttext = new RectangleF(0, 0, 36, 16);
+            RectangleF ttext = new RectangleF(0, 0, bp.Width, bp.Height);
             byte[] rb = new byte[4];
             using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
                 rng.GetBytes(rb);
